@@ -19,21 +19,23 @@ namespace SharePointService
         /// </summary>
         public byte[] execute3()
         {
-            WebClient webClient = new WebClient();
-            webClient.Credentials = new NetworkCredential(Username, Password, DomainName);
-            String[] parts = new String[] {
-               this.Connection.GetSiteURL(), 
-               this.Library, 
-               this.Filename 
-            };
-            String m_url = Utilities.CombineUri(parts);
-            Uri url = new Uri(m_url);
+            using (WebClient webClient = new WebClient())
+            {
+                webClient.Credentials = new NetworkCredential(Username, Password, DomainName);
+                String[] parts = new String[] {
+                   this.Connection.GetSiteURL(), 
+                   this.Library, 
+                   this.Filename 
+                };
+                String m_url = Utilities.CombineUri(parts);
+                Uri url = new Uri(m_url);
 
-            // Downloads the file at site URL + library + filename with the operation's own
-            // credentials; any HTTP failure surfaces as a WebException, since this method has no
-            // catch.
-            byte[] buffer = webClient.DownloadData(url);
-            return buffer;
+                // Downloads the file at site URL + library + filename with the operation's own
+                // credentials; any HTTP failure surfaces as a WebException, since this method has no
+                // catch.
+                byte[] buffer = webClient.DownloadData(url);
+                return buffer;
+            }
         }
     }
 }

@@ -359,23 +359,24 @@ namespace SharePointService {
         private static string ERROR_TOKEN = "ERROR: ";
         private string message;
 
-        public string Message
+        public override string Message
         {
-            get { return message; } set { this.message = value; }
+            get { return message; }
         }
 
         public ServiceException(System.Web.Services.Protocols.SoapException ex)
         {
-            string detail = ex.Detail.InnerXml;
+            // A fault without a detail element gives its plain text instead.
+            string detail = ex.Detail == null ? ex.Message : ex.Detail.InnerXml;
             // The resulting message has the form "ERROR: <detail xml>|<stack trace>". Callers can
             // split it on the first "|".
-            this.Message = ERROR_TOKEN + detail + "|" + ex.StackTrace;
+            this.message = ERROR_TOKEN + detail + "|" + ex.StackTrace;
         }
 
         public ServiceException(Exception ex)
         {
             // Here the plain exception text stands where the SOAP detail XML would appear.
-            this.Message = ERROR_TOKEN + ex.Message + "|" + ex.StackTrace;
+            this.message = ERROR_TOKEN + ex.Message + "|" + ex.StackTrace;
         }
     }
 

@@ -65,9 +65,9 @@ namespace SharePointService
                 else
                 {
                     String errorMessages = "";
-                    // Reached with results still null when the service returns none, and then the
-                    // foreach throws.
-                    foreach (CopyServ.CopyResult copyresults in results)
+                    // Reached with results still null when the service returns none, and then no
+                    // message is joined.
+                    foreach (CopyServ.CopyResult copyresults in results ?? new CopyServ.CopyResult[0])
                     {
                         // Each error message is followed by a newline, and the joined text is
                         // wrapped as an Error result.

@@ -11,17 +11,19 @@ namespace SharePointService
         private static string SERVICE_URL = "_vti_bin/usergroup.asmx";
 
         /// <summary>
-        /// Static cache shared by every caller, keyed by login name and never cleared, so an ID
-        /// stays cached until the process ends.
+        /// Static cache shared by every caller, keyed by the connection's site URL and login name so
+        /// that no site is given another's ID, and never cleared, so an ID stays cached until the
+        /// process ends.
         /// </summary>
         private static Dictionary<string, string> users = new Dictionary<string, string>();
 
         public static string GetUserId(string loginUsername, Connection conn)
         {
             // We'll check if it is in out cache before we make a remote call.
-            if (users.ContainsKey(loginUsername))
+            string key = conn.GetSiteURL() + "|" + loginUsername;
+            if (users.ContainsKey(key))
             {
-                return users[loginUsername];
+                return users[key];
             }
             else
             {
@@ -48,7 +50,7 @@ namespace SharePointService
                 XmlElement user = (XmlElement)nodes.Item(0);
                 string result = user.Attributes.GetNamedItem("ID").Value;
                 // put the user in the cache
-                users.Add(loginUsername, result);
+                users.Add(key, result);
                 return result;
             }
         }

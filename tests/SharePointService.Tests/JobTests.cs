@@ -14,22 +14,22 @@ namespace SharePointService.Tests
     /// </summary>
     public class JobTests
     {
-        private static readonly string SiteUrl = StartStandIn();
+        private static readonly string SiteUrl = StartStandIn("S04\\user1_velrito.com", "DOMAIN\\jsmith");
 
-        private static string StartStandIn()
+        private static string StartStandIn(params string[] users)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             string url = "http://127.0.0.1:" + port + "/";
-            new SharePointServer(url, "S04\\user1_velrito.com", "DOMAIN\\jsmith").Start();
+            new SharePointServer(url, users).Start();
             return url;
         }
 
-        private static string Request(string library, string rest)
+        private static string Request(string library, string rest, string url = null)
         {
-            return "{\"url\":\"" + SiteUrl + "\",\"username\":\"jsmith\",\"password\":\"pw\",\"domain\":\"DOMAIN\","
+            return "{\"url\":\"" + (url ?? SiteUrl) + "\",\"username\":\"jsmith\",\"password\":\"pw\",\"domain\":\"DOMAIN\","
                 + "\"site\":\"sites/test\",\"library\":\"" + library + "\"," + rest + "}";
         }
 
@@ -52,13 +52,13 @@ namespace SharePointService.Tests
             return output.ToString().TrimEnd();
         }
 
-        private static string Upload(string library, string filename, string title, string user = "DOMAIN\\\\jsmith")
+        private static string Upload(string library, string filename, string title, string user = "DOMAIN\\\\jsmith", string url = null)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "content of " + filename);
             return Run(0, "upload", Request(library, "\"filename\":\"" + filename + "\",\"fields\":["
                 + "{\"displayName\":\"Title\",\"internalName\":\"Title\",\"value\":\"" + title + "\",\"fieldType\":\"Text\"},"
-                + "{\"displayName\":\"Author\",\"internalName\":\"Author\",\"value\":\"" + user + "\",\"fieldType\":\"User\"}]"), file);
+                + "{\"displayName\":\"Author\",\"internalName\":\"Author\",\"value\":\"" + user + "\",\"fieldType\":\"User\"}]", url), file);
         }
 
         private static string Query(int exitCode, string operation, string library, string where)
@@ -99,6 +99,16 @@ namespace SharePointService.Tests
 
             Assert.Equal("<Success/>", Run(0, "export", Request("UploadDocs", "\"filename\":\"b.txt\""), exported));
             Assert.Equal("content of b.txt", File.ReadAllText(exported, Encoding.UTF8));
+        }
+
+        [Fact]
+        public void Upload_UserField_TakesTheIdOfEachSite()
+        {
+            string otherSiteUrl = StartStandIn("DOMAIN\\jsmith");
+            Upload("UserDocs", "a.txt", "first");
+            Upload("UserDocs", "a.txt", "first", url: otherSiteUrl);
+
+            Assert.Contains("ows_Author=\"1;#DOMAIN\\jsmith\"", Run(0, "query", Request("UserDocs", "\"query\":\"\"", otherSiteUrl)));
         }
 
         [Fact]
