@@ -17,7 +17,7 @@ namespace SharePointService
         /// <summary>
         /// Returns the whole file in memory as one byte array.
         /// </summary>
-        public byte[] execute3()
+        public byte[] executeDownload()
         {
             using (WebClient webClient = new WebClient())
             {

@@ -23,23 +23,23 @@ namespace SharePointService
                 {
                     case "stub":
                         StubOperation stub = Read<StubOperation>(args[1]);
-                        result = args.Length > 2 ? stub.execute2(File.ReadAllBytes(args[2])) : stub.execute1();
+                        result = args.Length > 2 ? stub.execute(File.ReadAllBytes(args[2])) : stub.execute();
                         break;
                     case "upload":
-                        result = Read<UploadOperation>(args[1]).execute2(File.ReadAllBytes(args[2]));
+                        result = Read<UploadOperation>(args[1]).execute(File.ReadAllBytes(args[2]));
                         break;
                     case "export":
-                        File.WriteAllBytes(args[2], Read<ExportOperation>(args[1]).execute3());
+                        File.WriteAllBytes(args[2], Read<ExportOperation>(args[1]).executeDownload());
                         result = ResultMessage.GetSuccessMessage();
                         break;
                     case "query":
-                        result = Read<QueryOperation>(args[1]).execute1();
+                        result = Read<QueryOperation>(args[1]).execute();
                         break;
                     case "update":
-                        result = Read<UpdateOperation>(args[1]).execute1();
+                        result = Read<UpdateOperation>(args[1]).execute();
                         break;
                     case "delete":
-                        result = Read<DeleteOperation>(args[1]).execute1();
+                        result = Read<DeleteOperation>(args[1]).execute();
                         break;
                     default:
                         return Usage();

@@ -76,20 +76,20 @@ namespace SharePointService {
         private Connection conn = null;
 
         /// <summary>
-        /// These methods are not virtual. The execute1 methods in derived classes hide this one, so
+        /// These methods are not virtual. The execute methods in derived classes hide these, so
         /// a call made through a BaseOperation reference runs this version and reports success.
         /// </summary>
-        public ResultMessage execute1()
+        public ResultMessage execute()
         {
             return ResultMessage.GetSuccessMessage();
         }
 
-        public ResultMessage execute2(byte[] arr)
+        public ResultMessage execute(byte[] arr)
         {
             return ResultMessage.GetSuccessMessage();
         }
 
-        public byte[] execute3()
+        public byte[] executeDownload()
         {
             return null;
         }
@@ -192,7 +192,7 @@ namespace SharePointService {
         }
 
 
-        public ResultMessage execute1()
+        public ResultMessage execute()
         {
             try
             {
@@ -339,7 +339,7 @@ namespace SharePointService {
             set { this.query = value; }
         }
 
-        public ResultMessage execute1()
+        public ResultMessage execute()
         {
             try
             {
@@ -392,7 +392,7 @@ namespace SharePointService {
             set { this.query = value; }
         }
 
-        public ResultMessage execute1()
+        public ResultMessage execute()
         {
             try
             {

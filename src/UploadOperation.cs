@@ -16,7 +16,7 @@ namespace SharePointService
         [DataMember(Name = "filename")]
         public string Filename { get; set; }
 
-        public ResultMessage execute2(byte[] content)
+        public ResultMessage execute(byte[] content)
         {
             try
             {
