@@ -216,7 +216,7 @@ namespace SharePointService {
                 int counter = 0;
 
                 // values hardcoded
-                string fileName = "1";
+                string itemId = "1";
                 string userToSet = "S04\\user1_velrito.com";
                 // User fields take the server's lookup form "id;#name". For example, id 7 and name
                 // DOMAIN\name give "7;#DOMAIN\name".
@@ -227,7 +227,7 @@ namespace SharePointService {
                 // Assigning InnerXml replaces any content, so this batch carries exactly one
                 // Method with ID 1.
                 batch.InnerXml = "<Method ID='" + counter + "' Cmd='Update'>"
-                    + "<Field Name='ID'>" + fileName + "</Field>"
+                    + "<Field Name='ID'>" + itemId + "</Field>"
                     + "<Field Name='Editor'>" + userInternalRepresentation + "</Field>"
                     + "<Field Name='Title'>my title</Field>"
                     + "</Method>";
