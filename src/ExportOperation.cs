@@ -22,19 +22,12 @@ namespace SharePointService
             using (WebClient webClient = new WebClient())
             {
                 webClient.Credentials = new NetworkCredential(Username, Password, DomainName);
-                String[] parts = new String[] {
-                   this.Connection.GetSiteURL(), 
-                   this.Library, 
-                   this.Filename 
-                };
-                String m_url = Utilities.CombineUri(parts);
-                Uri url = new Uri(m_url);
+                Uri url = new Uri(Utilities.CombineUri(this.Connection.GetSiteURL(), this.Library, this.Filename));
 
                 // Downloads the file at site URL + library + filename with the operation's own
                 // credentials; any HTTP failure surfaces as a WebException, since this method has no
                 // catch.
-                byte[] buffer = webClient.DownloadData(url);
-                return buffer;
+                return webClient.DownloadData(url);
             }
         }
     }

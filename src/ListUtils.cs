@@ -16,8 +16,7 @@ namespace SharePointService
                 // The caller's query text becomes the inner XML of a Query element, so it must be
                 // well-formed CAML or setting InnerXml throws.
                 queryNode.InnerXml = query;
-                XmlNode sqlResult = listservice.GetListItems(library, "", queryNode, null, null, null, "");
-                return (XmlElement)sqlResult;
+                return (XmlElement)listservice.GetListItems(library, "", queryNode, null, null, null, "");
             }
             catch (System.Web.Services.Protocols.SoapException e)
             {
@@ -57,8 +56,7 @@ namespace SharePointService
 
          public static XmlNodeList GetQueryRows(XmlElement queryResults)
          {
-             XmlNodeList rows = queryResults.GetElementsByTagName("z:row");
-             return rows;
+             return queryResults.GetElementsByTagName("z:row");
          }
 
          public static string GetFieldValue(XmlElement row, string fieldName)

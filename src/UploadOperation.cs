@@ -22,14 +22,9 @@ namespace SharePointService
             {
                 CopyServ.Copy copyservice = this.Connection.GetCopyService();
 
-                String[] parts = new String[] {
-                    this.Connection.GetSiteURL(), 
-                    this.Library, 
-                    this.Filename };
-                String m_url = Utilities.CombineUri(parts);
-                String[] destinationUrls = new String[] { m_url };
+                String[] destinationUrls = new String[] { Utilities.CombineUri(this.Connection.GetSiteURL(), this.Library, this.Filename) };
 
-                List<CopyServ.FieldInformation> tmp = new List<CopyServ.FieldInformation>();
+                List<CopyServ.FieldInformation> fieldInfos = new List<CopyServ.FieldInformation>();
                 if (this.Fields != null)
                 {
                     foreach (Field field in this.Fields)
@@ -41,20 +36,19 @@ namespace SharePointService
                         // Field values are converted through the connection, which may make remote
                         // calls of its own.
                         f.Value = field.GetInternalValue(this.Connection);
-                        tmp.Add(f);
+                        fieldInfos.Add(f);
                     }
                 }
                 // The copy service is always sent at least one entry, so an empty FieldInformation
                 // stands in when no fields were given.
-                if (tmp.Count == 0)
+                if (fieldInfos.Count == 0)
                 { // This is unusual, but we're trying to save a file with no fields.
-                    tmp.Add(new CopyServ.FieldInformation { });
+                    fieldInfos.Add(new CopyServ.FieldInformation { });
                 }
-                CopyServ.FieldInformation[] fieldsarr = tmp.ToArray();
 
                 Console.WriteLine("content length=" + content.Length);
                 // send the bytes to the service
-                uint copyresult = copyservice.CopyIntoItems(this.Filename, destinationUrls, fieldsarr,
+                copyservice.CopyIntoItems(this.Filename, destinationUrls, fieldInfos.ToArray(),
                            content, out CopyServ.CopyResult[] results);
 
                 // process the return results

@@ -31,8 +31,7 @@ namespace SharePointService
                 usergroup.UserGroup serv = new usergroup.UserGroup();
                 serv.Credentials = new NetworkCredential(conn.Username, conn.Password, conn.DomainName);
 
-                String[] parts = new String[] { conn.Url, SERVICE_URL };
-                serv.Url = Utilities.CombineUri(parts);
+                serv.Url = Utilities.CombineUri(conn.Url, SERVICE_URL);
 
                 // For the following method, see:
                 // http://msdn.microsoft.com/en-us/library/dd924225(office.11).aspx#sectionSection0
