@@ -61,11 +61,11 @@ namespace SharePointService
                     String errorMessages = "";
                     // Reached with results still null when the service returns none, and then no
                     // message is joined.
-                    foreach (CopyServ.CopyResult copyresults in results ?? new CopyServ.CopyResult[0])
+                    foreach (CopyServ.CopyResult copyResult in results ?? new CopyServ.CopyResult[0])
                     {
                         // Each error message is followed by a newline, and the joined text is
                         // wrapped as an Error result.
-                        errorMessages = errorMessages + copyresults.ErrorMessage + "\n";
+                        errorMessages = errorMessages + copyResult.ErrorMessage + "\n";
                     }
                     result.setError(errorMessages);
                 }
